@@ -451,7 +451,7 @@ namespace ElroZa
 											}
 											if( args["h"]!=null)
 											{
-												if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanHide) == ElroZa.Interfaces.Ticket.CanHide )
+												if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.Hide) == ElroZa.Interfaces.TicketOptions.Hide )
 												{
 													// set as hidden
 												myClients[cid].myStatus=ChatUser.ClientStatus.Hidden;
@@ -484,15 +484,15 @@ namespace ElroZa
 													result=RenderPack(PackType.Notice,"Failure. Selected user is not online.", "", "",0,0,0);
 													break;
 												}
-												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.InGroup) !=ElroZa.Interfaces.Ticket.InGroup) &&((myClients[target].Ticket & ElroZa.Interfaces.Ticket.InGroup) ==ElroZa.Interfaces.Ticket.InGroup) ||
-													((myClients[cid].Ticket & ElroZa.Interfaces.Ticket.InGroup) ==ElroZa.Interfaces.Ticket.InGroup) && ((myClients[target].Ticket & ElroZa.Interfaces.Ticket.InGroup) ==ElroZa.Interfaces.Ticket.InGroup) && myClients[cid].Level < myClients[target].Level )
+												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.FingerUser) !=ElroZa.Interfaces.TicketOptions.FingerUser) &&((myClients[target].Ticket & ElroZa.Interfaces.TicketOptions.FingerUser) ==ElroZa.Interfaces.TicketOptions.FingerUser) ||
+													((myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.FingerUser) ==ElroZa.Interfaces.TicketOptions.FingerUser) && ((myClients[target].Ticket & ElroZa.Interfaces.TicketOptions.FingerUser) ==ElroZa.Interfaces.TicketOptions.FingerUser) && myClients[cid].Level < myClients[target].Level )
 												{
 													result=RenderPack(PackType.Notice,"Cannot view selected user's profile.", "", "",0,0,0);
 													break;
 												}
 
 												string ip=new IPEndPoint(myClients[target].IP,0).Address.ToString();
-												if( ((myClients[cid].Ticket & ElroZa.Interfaces.Ticket.InGroup) !=ElroZa.Interfaces.Ticket.InGroup) )
+												if( ((myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.FingerUser) !=ElroZa.Interfaces.TicketOptions.FingerUser) )
 												{
 													// filter IP address.
 													ip=ip.Substring(0,ip.IndexOf(".",ip.IndexOf(".")+1))+".*.*";
@@ -547,7 +547,7 @@ namespace ElroZa
 											break;
 										case "lock":
 											// lock
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.RoomMod)==ElroZa.Interfaces.Ticket.RoomMod)
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DoorKeeper)==ElroZa.Interfaces.TicketOptions.DoorKeeper)
 											{
 												if( myRooms[myClients[cid].Roomid].IsClosed )
 												{
@@ -563,7 +563,7 @@ namespace ElroZa
 											break;
 										case "unlock":
 											// unlock
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.RoomMod)==ElroZa.Interfaces.Ticket.RoomMod)
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DoorKeeper)==ElroZa.Interfaces.TicketOptions.DoorKeeper)
 											{
 												if( !myRooms[myClients[cid].Roomid].IsClosed )
 												{
@@ -579,7 +579,7 @@ namespace ElroZa
 											break;
 										case "accept":
 											// accept
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.RoomMod)==ElroZa.Interfaces.Ticket.RoomMod)
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DoorKeeper)==ElroZa.Interfaces.TicketOptions.DoorKeeper)
 											{
 												if( args["l"]!=null )
 												{
@@ -616,7 +616,7 @@ namespace ElroZa
 											break;
 										case "deny":
 											// deny
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.RoomMod)==ElroZa.Interfaces.Ticket.RoomMod)
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DoorKeeper)==ElroZa.Interfaces.TicketOptions.DoorKeeper)
 											{
 												string target=req.RequestForm["tar"];
 												int tid=FindClient(target);
@@ -640,7 +640,7 @@ namespace ElroZa
 											break;
 										case "hiding":
 											// hiding
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanSeeHidden)==ElroZa.Interfaces.Ticket.CanSeeHidden )
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.ViewHiding)==ElroZa.Interfaces.TicketOptions.ViewHiding )
 											{
 												ListBuilder lb=new ListBuilder("Hiding Users");
 												for(int i=0;i<MaxClients;i++)
@@ -660,7 +660,7 @@ namespace ElroZa
 											break;
 										case "alert":
 											// alert
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanAlert)!=ElroZa.Interfaces.Ticket.CanAlert )
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.SysAlert)!=ElroZa.Interfaces.TicketOptions.SysAlert )
 											{
 												result=RenderPack(PackType.Notice,"You don't have required permission on this operation.", "", "",0,0,0);
 												break;
@@ -672,19 +672,19 @@ namespace ElroZa
 												break;
 											}
 
-											if( args["g"]!= null && ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)!=ElroZa.Interfaces.Ticket.GroupAlert) )
+											if( args["g"]!= null && ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)!=ElroZa.Interfaces.TicketOptions.GloCtrl) )
 											{
 												result=RenderPack(PackType.Notice,"Operation failed. You don't have permission to send alert to all rooms.", "", "",0,0,0);
 												break;
 											}
 
 											result=RenderPack(PackType.Alert,args["t"],"","",0,0,0);
-											SendtoSysChan( ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)==ElroZa.Interfaces.Ticket.GroupAlert)?-1:myClients[cid].Roomid, result,true);
+											SendtoSysChan( ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)==ElroZa.Interfaces.TicketOptions.GloCtrl)?-1:myClients[cid].Roomid, result,true);
 											result=null;
 											break;
 										case "warn":
 											// warn
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanWarn)!=ElroZa.Interfaces.Ticket.CanWarn )
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.SysWarn)!=ElroZa.Interfaces.TicketOptions.SysWarn )
 											{
 												result=RenderPack(PackType.Notice,"You don't have required permission on this operation.", "", "",0,0,0);
 												break;
@@ -702,7 +702,7 @@ namespace ElroZa
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not online.", "", "",0,0,0);
 													break;
 												}
-												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)!=ElroZa.Interfaces.Ticket.GroupAlert) && (myClients[cid].Roomid!=myClients[tarId].Roomid))
+												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)!=ElroZa.Interfaces.TicketOptions.GloCtrl) && (myClients[cid].Roomid!=myClients[tarId].Roomid))
 												{
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not in the same room.", "", "",0,0,0);
 													break;
@@ -718,7 +718,7 @@ namespace ElroZa
 											break;
 										case "illu":
 											// illusion
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanIllusion)!=ElroZa.Interfaces.Ticket.CanIllusion )
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.MakeIllu)!=ElroZa.Interfaces.TicketOptions.MakeIllu )
 											{
 												result=RenderPack(PackType.Notice,"You don't have required permission on this operation.", "", "",0,0,0);
 												break;
@@ -732,7 +732,7 @@ namespace ElroZa
 													if(myClients[i]!=null && myClients[i].InIllusion && 
 														(
 														myClients[i].Roomid == myClients[cid].Roomid || 
-														( ((myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)==ElroZa.Interfaces.Ticket.GroupAlert))
+														( ((myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)==ElroZa.Interfaces.TicketOptions.GloCtrl))
 														)
 													)
 														lb.Add(myClients[i].Nickname, myRooms[myClients[i].Roomid].RoomName,"");
@@ -753,7 +753,7 @@ namespace ElroZa
 													result=RenderPack(PackType.Notice,"You don't have required permission on this operation.", "", "",0,0,0);
 													break;
 												}
-												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)!=ElroZa.Interfaces.Ticket.GroupAlert) && (myClients[cid].Roomid!=myClients[tarId].Roomid))
+												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)!=ElroZa.Interfaces.TicketOptions.GloCtrl) && (myClients[cid].Roomid!=myClients[tarId].Roomid))
 												{
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not local.", "", "",0,0,0);
 													break;
@@ -773,19 +773,19 @@ namespace ElroZa
 											break;
 										case "ban":
 											// ban
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanBan)!=ElroZa.Interfaces.Ticket.CanBan )
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.Ban)!=ElroZa.Interfaces.TicketOptions.Ban )
 											{
 												result=RenderPack(PackType.Notice,"You don't have required permission on this operation.", "", "",0,0,0);
 												break;
 											}
 											
 										{
-											bool fullmember=(myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)==ElroZa.Interfaces.Ticket.GroupAlert;
+											bool fullmember=(myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)==ElroZa.Interfaces.TicketOptions.GloCtrl;
 											if( args["l"]!=null )
 											{
 												// create list
 												ListBuilder lb=new ListBuilder("Blocking Entries");
-												if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)==ElroZa.Interfaces.Ticket.GroupAlert)
+												if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)==ElroZa.Interfaces.TicketOptions.GloCtrl)
 												{
 													// full member
 													lock(BannedNames.SyncRoot)
@@ -874,7 +874,7 @@ namespace ElroZa
 												bool bannned=false;
 												bool restricted=false;
 												bool refused=false;
-												if(args["n"]!=null && ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanBanNick)==ElroZa.Interfaces.Ticket.CanBanNick))
+												if(args["n"]!=null && ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DenyName)==ElroZa.Interfaces.TicketOptions.DenyName))
 												{
 													if( fullmember )
 													{
@@ -892,7 +892,7 @@ namespace ElroZa
 													}
 													bannicked=true;
 												}
-												if(args["h"]!=null && ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanBanISP)==ElroZa.Interfaces.Ticket.CanBanISP))
+												if(args["h"]!=null && ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DenyHost)==ElroZa.Interfaces.TicketOptions.DenyHost))
 												{
 													if( fullmember )
 													{
@@ -910,7 +910,7 @@ namespace ElroZa
 													}
 													bannned=true;
 												}
-												if(args["r"]!=null && ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanRestrict)==ElroZa.Interfaces.Ticket.CanRestrict))
+												if(args["r"]!=null && ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.RestrictIP)==ElroZa.Interfaces.TicketOptions.RestrictIP))
 												{
 													// filter IP
 													long mask=0xFFFFFFFF;
@@ -942,7 +942,7 @@ namespace ElroZa
 												}
 												else if( args["b"]!=null )
 												{
-													if( fullmember && ((myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupRefuse)==ElroZa.Interfaces.Ticket.GroupRefuse))
+													if( fullmember && ((myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DenyIP)==ElroZa.Interfaces.TicketOptions.DenyIP))
 													{
 														long mask=0xFFFFFFFF;
 														try
@@ -1017,18 +1017,18 @@ namespace ElroZa
 										}
 										case "chan":
 											// chan
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanBlockChannels)!=ElroZa.Interfaces.Ticket.CanBlockChannels )
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.DenyChan)!=ElroZa.Interfaces.TicketOptions.DenyChan )
 											{
 												result=RenderPack(PackType.Notice,"You don't have required permission on this operation.", "", "",0,0,0);
 												break;
 											}
 											{
-												bool crossrooms=args["a"]!=null && ((myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)==ElroZa.Interfaces.Ticket.GroupAlert);
+												bool crossrooms=args["a"]!=null && ((myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)==ElroZa.Interfaces.TicketOptions.GloCtrl);
 												if( args["l"]!=null )
 												{
 													// create list
 													ListBuilder lb=new ListBuilder("Channel-Blocking Entries");
-													if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)==ElroZa.Interfaces.Ticket.GroupAlert)
+													if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)==ElroZa.Interfaces.TicketOptions.GloCtrl)
 													{
 														// full member
 														lock(BChanG.SyncRoot)
@@ -1308,7 +1308,7 @@ namespace ElroZa
 										case 1:
 											// room
 											if(
-												( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanSpeakInRoom)!=ElroZa.Interfaces.Ticket.CanSpeakInRoom)||
+												( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.ChanP)!=ElroZa.Interfaces.TicketOptions.ChanP)||
 												BChanP.Match(myClients[cid].Nickname) || 
 												myRooms[myClients[cid].Roomid].BChanP.Match(myClients[cid].Nickname)
 												)
@@ -1320,8 +1320,8 @@ namespace ElroZa
 											// help
 											if(
 												( 
-													((myClients[cid].Ticket & ElroZa.Interfaces.Ticket.RoomGM)!=ElroZa.Interfaces.Ticket.RoomGM)&&
-													( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupGM)!=ElroZa.Interfaces.Ticket.GroupGM)
+													((myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.ChanW)!=ElroZa.Interfaces.TicketOptions.ChanW)&&
+													( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)!=ElroZa.Interfaces.TicketOptions.HandleW)
 												) ||
 												BChanW.Match(myClients[cid].Nickname) || 
 												myRooms[myClients[cid].Roomid].BChanW.Match(myClients[cid].Nickname)
@@ -1337,7 +1337,7 @@ namespace ElroZa
 										case 4:
 											// global
 											if(
-												( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanSpeakAtGlobal)!=ElroZa.Interfaces.Ticket.CanSpeakAtGlobal)||
+												( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.ChanG)!=ElroZa.Interfaces.TicketOptions.ChanG)||
 												BChanG.Match(myClients[cid].Nickname)|| 
 												myRooms[myClients[cid].Roomid].BChanG.Match(myClients[cid].Nickname)
 												)
@@ -1347,13 +1347,13 @@ namespace ElroZa
 											break;
 										case 5:
 											// GM Broadcast
-											if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanBroadcast) !=ElroZa.Interfaces.Ticket.CanBroadcast)
+											if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.ChanS) !=ElroZa.Interfaces.TicketOptions.ChanS)
 												granted=false;
 											break;												
 										default:
 											//private
 											if(
-												( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.CanWhisperFreely)!=ElroZa.Interfaces.Ticket.CanWhisperFreely)||
+												( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.ChanV)!=ElroZa.Interfaces.TicketOptions.ChanV)||
 												BChanV.Match(myClients[cid].Nickname)|| 
 												myRooms[myClients[cid].Roomid].BChanV.Match(myClients[cid].Nickname)
 												)
@@ -1422,7 +1422,7 @@ namespace ElroZa
 											else if( chan==2)
 											{
 												// GM
-												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupGM)!=ElroZa.Interfaces.Ticket.GroupGM) && t!=-1 &&((myClients[t].Ticket & ElroZa.Interfaces.Ticket.GroupGM)!=ElroZa.Interfaces.Ticket.GroupGM))
+												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)!=ElroZa.Interfaces.TicketOptions.HandleW) && t!=-1 &&((myClients[t].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)!=ElroZa.Interfaces.TicketOptions.HandleW))
 												{
 													string result=RenderPack(PackType.Notice,"Sorry, you can't send a message via this channel to "+tar,"","",0,0,0);
 													SendtoSingle(cid,result);
@@ -1450,7 +1450,7 @@ namespace ElroZa
 												// broadcast
 												string result=RenderPack(PackType.Notice,req.RequestForm["body"],"","",chan,col,act);		
 												int rid=-1;
-												if( (myClients[cid].Ticket & ElroZa.Interfaces.Ticket.GroupAlert)!=ElroZa.Interfaces.Ticket.GroupAlert)
+												if( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.GloCtrl)!=ElroZa.Interfaces.TicketOptions.GloCtrl)
 												{
 													rid=myClients[cid].Roomid;
 												}
@@ -1831,7 +1831,7 @@ namespace ElroZa
 								sender.Redirect(RedirectTargets.VeriServerFailed);
 								return;
 							}
-							if( (info.Ticket & ElroZa.Interfaces.Ticket.OK) != ElroZa.Interfaces.Ticket.OK)
+							if( (info.Ticket & ElroZa.Interfaces.TicketOptions.Logon) != ElroZa.Interfaces.TicketOptions.Logon)
 							{
 								if( info.WillRedirect && info.ExtraInfo!=null && info.ExtraInfo!="")
 									sender.Redirect( info.ExtraInfo );
@@ -1869,7 +1869,7 @@ namespace ElroZa
 									{
 										if(myClients[i].Nickname.ToLower()==low)
 										{
-											if( (info.Ticket & ElroZa.Interfaces.Ticket.CanQuickLogin)!=ElroZa.Interfaces.Ticket.CanQuickLogin)
+											if( (info.Ticket & ElroZa.Interfaces.TicketOptions.Replace)!=ElroZa.Interfaces.TicketOptions.Replace)
 											{
 												// nickname duplicated
 												sender.Redirect(RedirectTargets.DuplicatedName);
@@ -1900,9 +1900,9 @@ namespace ElroZa
 								// Put session key
 								res.CookieSession="FlexEngineSession="+newClientSlot+"&"+newUser.ClientKey+"; path="+"/";
 
-								sLog.Log(ServerLog.EntryType.UserEnters,sender.RemoteIP,vcode,"Name ("+un+") SelfIntro("+ab+") Room("+roomid+")");
+								sLog.Log(ServerLog.EntryType.UserJoins,sender.RemoteIP,vcode,"Name ("+un+") SelfIntro("+ab+") Room("+roomid+")");
 								sb.Append("<script language=javascript>var myName='"+un+"';</script>");
-								if( (info.Ticket & ElroZa.Interfaces.Ticket.Allowed)!=ElroZa.Interfaces.Ticket.Allowed)
+								if( (info.Ticket & ElroZa.Interfaces.TicketOptions.NoPending)!=ElroZa.Interfaces.TicketOptions.NoPending)
 								{
 									// send notice for wait
 									newUser.Allowed=false;
@@ -2008,7 +2008,7 @@ namespace ElroZa
 			{
 				if( i!=clientid && i!=tid && myClients[i]!=null )
 				{
-					if((myClients[i].Ticket & ElroZa.Interfaces.Ticket.GroupGM)==ElroZa.Interfaces.Ticket.GroupGM)
+					if((myClients[i].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)==ElroZa.Interfaces.TicketOptions.HandleW)
 						gob[i].Append(buf);
 				}
 			}

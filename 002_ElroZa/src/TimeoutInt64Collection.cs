@@ -25,6 +25,14 @@ namespace ElroZa
             }
         }
 
+        /// <summary>
+        /// The instance itself, which every member locks on.
+        /// </summary>
+        public object SyncRoot
+        {
+            get { return this; }
+        }
+
         public TimeoutInt64[] ContainedElements
         {
             get

@@ -23,6 +23,14 @@ namespace ElroZa
             }
         }
 
+        /// <summary>
+        /// The instance itself, which every member locks on.
+        /// </summary>
+        public object SyncRoot
+        {
+            get { return this; }
+        }
+
         public TimeoutString[] ContainedElements
         {
             get
