@@ -1291,7 +1291,7 @@ namespace ElroZa
 								if( chan!=0 )
 								{
 									// speach
-									sLog.Log((ServerLog.EntryType)128,sender.RemoteIP,myClients[cid].VeriCode,myClients[cid].Nickname+">"+req.RequestForm["target"]+":"+req.RequestForm["body"]);
+									sLog.Log((ServerLog.EntryType)128,sender.RemoteIP,myClients[cid].VeriCode,myClients[cid].Nickname+">"+req.RequestForm["tar"]+":"+req.RequestForm["body"]);
 								}
 								if( (!myClients[cid].Allowed && (chan!=2)))
 								{
@@ -2887,7 +2887,8 @@ namespace ElroZa
 				cpm=null;
 			}
 
-			SaveConfig();			
+			if(ConfigRead)
+				SaveConfig();			
 		}
 
 		private static void ResetEngine()
@@ -2936,7 +2937,7 @@ namespace ElroZa
 						string veri=null;
 						foreach(WellKnownClientTypeEntry k in ri)
 						{
-							if(k.TypeName=="IVerifier")
+							if(k.ObjectType==typeof(ElroZa.Interfaces.IVerifier))
 							{
 								veri=k.ObjectUrl;
 								break;

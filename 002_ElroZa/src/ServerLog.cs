@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 
 namespace ElroZa
 {
@@ -23,6 +24,14 @@ namespace ElroZa
 
 		public void Log(EntryType type, long ip, int vericode, string Description)
 		{
+			lock(this)
+			{
+				if(writer != null && (filter & (int)type) != 0)
+				{
+					writer.WriteLine(DateTime.Now.ToString("HH:mm:ss") + "\t" + type + "\t" + new IPAddress(ip) + "\t" + vericode + "\t" + Description);
+					writer.Flush();
+				}
+			}
 		}
 
 		public void Close()
@@ -59,7 +68,7 @@ namespace ElroZa
 				{
 					try
 					{
-						FileInfo fi = new FileInfo(dir + "\\" + DateTime.Now.ToShortDateString().Replace('/', '-') + ".log");
+						FileInfo fi = new FileInfo(Path.Combine(dir, DateTime.Now.ToShortDateString().Replace('/', '-') + ".log"));
 						writer = fi.AppendText();
 					}
 					catch( Exception e )
