@@ -100,9 +100,9 @@ namespace ElroZa.Tests
 			get { return (IMemberService)Activator.GetObject(typeof(IMemberService), "tcp://127.0.0.1:" + RemotingPort + "/MemberService"); }
 		}
 
-		public Browser Browser()
+		public Browser Browser(string address = "127.0.0.1")
 		{
-			return new Browser(HttpPort);
+			return new Browser(HttpPort, address);
 		}
 
 		public void Dispose()
@@ -120,42 +120,55 @@ namespace ElroZa.Tests
 	public class Browser : IDisposable
 	{
 		readonly int port;
+		readonly string address;
 		public string Cookies = "";
 		readonly StringBuilder received = new StringBuilder();
 		TcpClient stream;
 
-		public Browser(int port)
+		/// <param name="address">the loopback address the browser connects from</param>
+		public Browser(int port, string address)
 		{
 			this.port = port;
+			this.address = address;
 		}
 
 		TcpClient Send(string method, string path, string form, string headers)
 		{
-			TcpClient c = new TcpClient("127.0.0.1", port);
+			TcpClient c = new TcpClient(new IPEndPoint(IPAddress.Parse(address), 0));
+			c.Connect("127.0.0.1", port);
 			byte[] req = Encoding.Default.GetBytes(method + " " + path + " HTTP/1.0\r\nCookie: " + Cookies + "\r\n" + headers
 				+ (form == null ? "" : "Content-Length: " + form.Length + "\r\n") + "\r\n" + form);
 			c.GetStream().Write(req, 0, req.Length);
 			return c;
 		}
 
+		/// <summary>
+		/// The whole response, or an empty text when the engine closes the connection unanswered.
+		/// </summary>
 		public string Request(string method, string path, string form = null, string headers = "")
 		{
-			using (TcpClient c = Send(method, path, form, headers))
+			string res;
+			try
 			{
-				string res = new StreamReader(c.GetStream(), Encoding.Default).ReadToEnd();
-				foreach (string line in res.Substring(0, Math.Max(0, res.IndexOf("\r\n\r\n"))).Split('\n'))
-					if (line.StartsWith("Set-cookie: "))
-					{
-						string cookie = line.Substring(12).Split(';')[0];
-						string name = cookie.Split('=')[0] + "=";
-						string kept = "";
-						foreach (string old in Cookies.Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries))
-							if (!old.StartsWith(name))
-								kept += old + "; ";
-						Cookies = kept + cookie;
-					}
-				return res;
+				using (TcpClient c = Send(method, path, form, headers))
+					res = new StreamReader(c.GetStream(), Encoding.Default).ReadToEnd();
 			}
+			catch (IOException)
+			{
+				return "";
+			}
+			foreach (string line in res.Substring(0, Math.Max(0, res.IndexOf("\r\n\r\n"))).Split('\n'))
+				if (line.StartsWith("Set-cookie: "))
+				{
+					string cookie = line.Substring(12).Split(';')[0];
+					string name = cookie.Split('=')[0] + "=";
+					string kept = "";
+					foreach (string old in Cookies.Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries))
+						if (!old.StartsWith(name))
+							kept += old + "; ";
+					Cookies = kept + cookie;
+				}
+			return res;
 		}
 
 		/// <summary>
@@ -164,13 +177,15 @@ namespace ElroZa.Tests
 		public string Login(string nick, int room, string pass = "", bool listen = true)
 		{
 			string page = Request("POST", "/chat.shtm", "USER=" + Uri.EscapeDataString(nick) + "&PASS=" + Uri.EscapeDataString(pass) + "&AboutMe=hi&roomid=" + room);
-			if (listen && page.Contains("FlexEngineSession"))
+			if (listen && page.Contains("var myName="))
 				Listen();
 			return page;
 		}
 
 		public void Listen()
 		{
+			lock (received)
+				received.Length = 0;
 			stream = Send("GET", "/recv.shtm", null, "");
 			new Thread(() =>
 			{
@@ -185,6 +200,15 @@ namespace ElroZa.Tests
 				{
 				}
 			}) { IsBackground = true }.Start();
+		}
+
+		/// <summary>
+		/// Waits until the message stream flows, which it does a few seconds after it opens.
+		/// </summary>
+		public void WaitLive()
+		{
+			if (!Gets("Engine Serial Number"))
+				throw new TimeoutException("no message stream");
 		}
 
 		public string Received

@@ -983,7 +983,7 @@ namespace ElroZa
 
 													if( bannicked || bannned || restricted|| refused)
 													{
-														trt.Append("(Nick blocked)"+minutes+"min");
+														trt.Append(", valid "+minutes+"min");
 														result=RenderPack(PackType.Ban,reason,myClients[cid].Nickname,target,minutes,0,0);
 														SendtoSysChan(rid, result,false);
 														ClearClient(tarId,false);
@@ -1712,7 +1712,12 @@ namespace ElroZa
 						else
 						{
 							// check ban by PC ID
-							BannedIDs.Match(vcode);
+							if( BannedIDs.Match(vcode))
+							{
+								sLog.Log(ServerLog.EntryType.UserDenied,sender.RemoteIP,vcode,"PC ID Denied");
+								sender.Redirect(RedirectTargets.VeriCodeDenied);
+								return;
+							}
 						}
 
 						string un=req.RequestForm["USER"];
