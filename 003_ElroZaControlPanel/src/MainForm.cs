@@ -103,6 +103,11 @@ namespace ElroZa.ControlPanel {
 			
         }
 
+		[STAThread]
+		static void Main() {
+			Application.Run(new MainForm());
+		}
+
 		protected override void Dispose(bool disposing) {
 			if (disposing)
 				if (components != null) 
@@ -1199,13 +1204,12 @@ namespace ElroZa.ControlPanel {
 			string url_Engine = null ;
 			string url_Member = null ;
 			foreach(WellKnownClientTypeEntry entry in configs) {
-				// The entries are matched on the unqualified TypeName as written in
-				// Panel.exe.config. If one is missing, its proxy stays as it was, which is null on
-				// the first run.
-				if(entry.TypeName == "IController") {
+				// The entries are matched on their types as written in Panel.exe.config. If one is
+				// missing, its proxy stays as it was, which is null on the first run.
+				if(entry.ObjectType == typeof(IController)) {
 					url_Engine = entry.ObjectUrl ;
 				}
-				if(entry.TypeName == "IMemberService") {
+				if(entry.ObjectType == typeof(IMemberService)) {
 					url_Member = entry.ObjectUrl ;
 				}
 			}
@@ -1675,7 +1679,7 @@ namespace ElroZa.ControlPanel {
 		private void RefreshMemBtns() {
 			if(Member == null) {
 				btnNewMember.Enabled = false ;
-				btnDelete.Enabled = false ;
+				btnDelMember.Enabled = false ;
 				btnEditMember.Enabled = false ;
 				lMembers.Enabled = false ;
 				return ;
