@@ -33,14 +33,19 @@ namespace ElroZa.Tests
 			foreach (string f in Directory.GetFiles(Path.Combine(Repo, "002_ElroZa/bin/Debug/net48")))
 				if (f.EndsWith(".dll") || Path.GetFileName(f).StartsWith("Engine.exe"))
 					File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
-			Directory.CreateDirectory(Path.Combine(Dir, "webroot"));
-			foreach (string f in Directory.GetFiles(Path.Combine(Repo, "002_ElroZa/webroot")))
-				File.Copy(f, Path.Combine(Dir, "webroot", Path.GetFileName(f)));
+			CopyFiles(Path.Combine(Repo, "002_ElroZa/webroot"), Path.Combine(Dir, "webroot"));
 			string cfg = Path.Combine(Dir, "Engine.exe.config");
 			File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("3865", RemotingPort.ToString()).Replace("3866", VerifierPort.ToString()));
 			File.WriteAllText(Path.Combine(Dir, "EngineRuntime.config"), "<ServerSettings><RootDir value=\"" + Dir
 				+ "/webroot\" /><Port value=\"" + HttpPort + "\" />" + settings + "</ServerSettings>");
 			Start();
+		}
+
+		public static void CopyFiles(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string f in Directory.GetFiles(from))
+				File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
 		}
 
 		public static int FreePort()

@@ -80,7 +80,8 @@ namespace ElroZa.Tests
 			File.WriteAllText(Path.Combine(root, "index.htm"), "home");
 			File.WriteAllText(Path.Combine(root, "sub", "index.html"), "sub");
 			File.WriteAllText(Path.Combine(root, "a.txt"), "one");
-			File.WriteAllText(Path.Combine(Path.GetTempPath(), "elroza-outside.txt"), "secret");
+			string outside = Path.Combine(Path.GetTempPath(), "elroza-outside.txt");
+			File.WriteAllText(outside, "secret");
 			try
 			{
 				FileCacheManager fcm = new FileCacheManager();
@@ -104,6 +105,7 @@ namespace ElroZa.Tests
 			finally
 			{
 				Directory.Delete(root, true);
+				File.Delete(outside);
 			}
 		}
 	}

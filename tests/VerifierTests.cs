@@ -14,11 +14,8 @@ namespace ElroZa.Tests
 			{
 				Assert.Contains("Verification server down.", e.Browser().Login("early", 0));
 
-				string bin = Path.Combine(EngineHost.Repo, "stubs/Verifier/bin/Debug/net48");
 				string dir = Path.Combine(e.Dir, "verifier");
-				Directory.CreateDirectory(dir);
-				foreach (string f in Directory.GetFiles(bin))
-					File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+				EngineHost.CopyFiles(Path.Combine(EngineHost.Repo, "stubs/Verifier/bin/Debug/net48"), dir);
 				string cfg = Path.Combine(dir, "Verifier.exe.config");
 				File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("3866", e.VerifierPort.ToString()));
 				Process verifier = Process.Start(new ProcessStartInfo("mono", Path.Combine(dir, "Verifier.exe")) { UseShellExecute = false, RedirectStandardOutput = true });

@@ -43,7 +43,11 @@ namespace System.ServiceProcess
 
 		public ServiceControllerStatus Status
 		{
-			get { return Pid != "" && Directory.Exists("/proc/" + Pid) ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped; }
+			get
+			{
+				string pid = Pid;
+				return pid != "" && Directory.Exists("/proc/" + pid) ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+			}
 		}
 
 		public bool CanStop
