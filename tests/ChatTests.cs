@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
+using System.Threading;
 using System.Text.RegularExpressions;
 using ElroZa.Interfaces;
 using Xunit;
@@ -47,6 +49,18 @@ namespace ElroZa.Tests
 				Assert.EndsWith("\r\n\r\nplain", r);
 				Assert.StartsWith("HTTP/1.1 304", b.Request("GET", "/plain.txt", null, "If-Modified-Since: Fri, 02 Jan 2026 03:04:05 GMT\r\n"));
 				Assert.StartsWith("HTTP/1.1 404", b.Request("GET", "/missing.txt"));
+				// a connection that the browser resets, and one that sends nothing, are closed without harm
+				using (Socket reset = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+				{
+					reset.Connect("127.0.0.1", e.HttpPort);
+					Thread.Sleep(300);
+					reset.LingerState = new LingerOption(true, 0);
+				}
+				using (TcpClient idle = new TcpClient("127.0.0.1", e.HttpPort))
+				{
+					idle.ReceiveTimeout = 15000;
+					Assert.Equal(0, idle.GetStream().Read(new byte[1], 0, 1));
+				}
 				string login = b.Request("GET", "/");
 				Assert.Contains("<input type=radio name=roomid value=0 id=roomid0><label for=roomid0>Food & Cuisine(0)</label>", login);
 				Assert.Contains(">Computer(0)</label>", login);

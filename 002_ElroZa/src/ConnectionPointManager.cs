@@ -199,13 +199,13 @@ namespace ElroZa
 			lock (this)
 			{
 				// The status is set before the socket is shut down, so the slot reads as NotUsed
-				// even if Shutdown throws.
+				// even if Shutdown throws; a socket that the peer has dropped is still closed.
 				_status[slot] = Status.NotUsed;
 				if (_sock[slot] != null)
 				{
 					try
 					{
-						_sock[slot].Shutdown(SocketShutdown.Both);
+						try { _sock[slot].Shutdown(SocketShutdown.Both); } catch (SocketException) { }
 						_sock[slot].Close();
 					}
 					finally { _sock[slot] = null; }

@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections.Specialized;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Web;
 
 namespace ElroZa
@@ -64,7 +65,7 @@ namespace ElroZa
 			{
 				mSock.SetSocketOption(
 					SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,RECEIVE_TIMEOUT);
-				mSock.BeginReceive(inbuf,0,IN_BUFFER_SIZE,SocketFlags.None,new AsyncCallback(RecvCallback),this);
+				TimeReceive(mSock.BeginReceive(inbuf,0,IN_BUFFER_SIZE,SocketFlags.None,new AsyncCallback(RecvCallback),this));
 			}
 			catch(Exception e1)
 			{
@@ -169,6 +170,21 @@ namespace ElroZa
 				response.ResponseCode="500 Internal Error";
 				Write(null);
 			}
+		}
+
+		/// <summary>
+		/// The receive timeout does not apply to an asynchronous receive, so a receive still
+		/// pending after RECEIVE_TIMEOUT closes the socket, and RecvCallback then closes this.
+		/// </summary>
+		private void TimeReceive(IAsyncResult ar)
+		{
+			ThreadPool.RegisterWaitForSingleObject(ar.AsyncWaitHandle,new WaitOrTimerCallback(RecvTimedOut),mSock,RECEIVE_TIMEOUT,true);
+		}
+
+		private static void RecvTimedOut(object sock,bool timedOut)
+		{
+			if(timedOut)
+				((Socket)sock).Close();
 		}
 
 		private void RecvCallback(IAsyncResult ar)
@@ -311,7 +327,7 @@ namespace ElroZa
 				{
 					x.mSock.SetSocketOption(
 						SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,RECEIVE_TIMEOUT);
-					x.mSock.BeginReceive(inbuf,0,IN_BUFFER_SIZE,SocketFlags.None,new AsyncCallback(RecvCallback),this);
+					TimeReceive(x.mSock.BeginReceive(inbuf,0,IN_BUFFER_SIZE,SocketFlags.None,new AsyncCallback(RecvCallback),this));
 				}
 				catch(Exception e1)
 				{
@@ -480,6 +496,10 @@ namespace ElroZa
 				try
 				{
 					mSock.Shutdown(SocketShutdown.Both);
+				}
+				catch
+				{
+					// a socket that the peer has reset or that has timed out cannot be shut down
 				}
 				finally
 				{
