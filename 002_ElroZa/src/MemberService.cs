@@ -99,8 +99,14 @@ namespace ElroZa
 			cmd.Connection = myConn;
 			cmd.Parameters.Add(FN_NICK, OleDbType.VarWChar	).Value = nick;
 			myConn.Open();
-			tot = (int)cmd.ExecuteScalar(); 
-			myConn.Close();
+			try
+			{
+				tot = (int)cmd.ExecuteScalar(); 
+			}
+			finally
+			{
+				myConn.Close();
+			}
 			return (tot > 0);
 		}
 
@@ -127,8 +133,14 @@ namespace ElroZa
 			cmd.Parameters.Add(FN_LEVEL, OleDbType.SmallInt).Value = level;
 			cmd.Parameters.Add(FN_TICKET, OleDbType.Integer).Value = ticket;
 			myConn.Open();
-			cmd.ExecuteNonQuery();
-			myConn.Close();
+			try
+			{
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				myConn.Close();
+			}
 		}
 		
 		public bool GetUser(string nick, string pass, out bool passcorrect, out int ticket, out int level)
@@ -183,12 +195,14 @@ namespace ElroZa
 			}
 			catch
 			{
-				ret = false;
+				// the failure reaches the verifier, which reports it instead of admitting a guest
+				throw;
 			}
 			finally
 			{
 				if(dr != null)
 					dr.Close();
+				myConn.Close();
 			}
 		 
 			cmd = null;
@@ -241,6 +255,7 @@ namespace ElroZa
 			{
 				if(dr != null)
 					dr.Close();
+				myConn.Close();
 			}
 			
 			return coll;
@@ -259,8 +274,14 @@ namespace ElroZa
 			cmd.Parameters.Add(FN_TICKET, OleDbType.Integer).Value = ticket;
 			cmd.Parameters.Add(FN_NICK, OleDbType.VarWChar).Value = nick;
 			myConn.Open();
-			cmd.ExecuteNonQuery();
-			myConn.Close();
+			try
+			{
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				myConn.Close();
+			}
 		}
 
 		public void ResetPass(string nick, string pass)
@@ -275,8 +296,14 @@ namespace ElroZa
 			
 			cmd.Parameters.Add(FN_NICK, OleDbType.VarWChar).Value = nick;
 			myConn.Open();
-			cmd.ExecuteNonQuery();
-			myConn.Close();
+			try
+			{
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				myConn.Close();
+			}
 		}
 
 		public void DeleteUser(string nick)
@@ -286,8 +313,14 @@ namespace ElroZa
 			cmd.Connection = myConn;
 			cmd.Parameters.Add(FN_NICK, OleDbType.VarWChar).Value = nick;
 			myConn.Open();
-			cmd.ExecuteNonQuery();
-			myConn.Close();
+			try
+			{
+				cmd.ExecuteNonQuery();
+			}
+			finally
+			{
+				myConn.Close();
+			}
 		}
 		#endregion
 
