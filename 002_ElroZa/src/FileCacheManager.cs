@@ -260,8 +260,8 @@ namespace ElroZa
 					filename="";
 				}
 				// Compares against the lower-cased root, so the full path must share its letter
-				// case.
-				if(!file.StartsWith(rootdir))
+				// case; the separator keeps out a sibling folder whose name begins with the root's.
+				if(file!=rootdir && !file.StartsWith(rootdir+Path.DirectorySeparatorChar))
 				{
 					file=rootdir;
 					filename="";
