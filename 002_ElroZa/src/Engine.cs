@@ -304,6 +304,7 @@ namespace ElroZa
 			Thread thGob=new Thread(new ThreadStart(gobWorker));
 			thGob.Start();
 		
+			Socket listener=null;
 			try
 			{
 				IPHostEntry ipHostInfo = Dns.Resolve(ListeningIP);	
@@ -312,7 +313,7 @@ namespace ElroZa
 
 				sLog.Log(ServerLog.EntryType.EngineEvent,localEndPoint.Address.Address,0,"Starting Server");
 
-				Socket listener = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp );
+				listener = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp );
 					
 
 				listener.Bind(localEndPoint);
@@ -334,6 +335,8 @@ namespace ElroZa
 			}
 			catch(Exception e)
 			{
+				if(listener!=null)
+					listener.Close();
 				EventLog log=new EventLog("",".","ElroZaEngine");
 				log.WriteEntry(e.Message,EventLogEntryType.Error,1);
 				log.Close();
@@ -1895,6 +1898,7 @@ namespace ElroZa
 
 								ChatUser newUser=new ChatUser(vcode, info.Ticket, info.UserLevel, info.CustVal, sender.RemoteIP, roomid, un, ab);
 								
+								ClearClient(newClientSlot,false);
 								cpm.InitSlot(newClientSlot);
 								myRooms[roomid].CurrentClients++;								
 
@@ -2419,6 +2423,7 @@ namespace ElroZa
 									id=-1;
 								}
 								CreateRoom(-1,name,id, false);
+								i++;
 							}
 						}
 										break;
@@ -2912,7 +2917,7 @@ namespace ElroZa
 
 				InitRemoting();
 
-				if (ListeningPort==0 || ListeningPort>65534)
+				if (ListeningPort==0 || ListeningPort>65535)
 				{
 					good=false;
 					sLog.Log(ServerLog.EntryType.EngineEvent,0,0,"Listening Port Invalid");
