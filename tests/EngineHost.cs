@@ -27,7 +27,8 @@ namespace ElroZa.Tests
 		}
 
 		/// <param name="settings">more elements of EngineRuntime.config's ServerSettings</param>
-		public EngineHost(string settings = "")
+		/// <param name="adminPassword">the AdminPassword setting of Engine.exe.config</param>
+		public EngineHost(string settings = "", string adminPassword = "admin")
 		{
 			Directory.CreateDirectory(Dir);
 			foreach (string f in Directory.GetFiles(Path.Combine(Repo, "002_ElroZa/bin/Debug/net48")))
@@ -35,7 +36,8 @@ namespace ElroZa.Tests
 					File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)));
 			CopyFiles(Path.Combine(Repo, "002_ElroZa/webroot"), Path.Combine(Dir, "webroot"));
 			string cfg = Path.Combine(Dir, "Engine.exe.config");
-			File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("3865", RemotingPort.ToString()).Replace("3866", VerifierPort.ToString()));
+			File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("3865", RemotingPort.ToString()).Replace("3866", VerifierPort.ToString())
+				.Replace("\"admin\"", "\"" + adminPassword + "\""));
 			File.WriteAllText(Path.Combine(Dir, "EngineRuntime.config"), "<ServerSettings><RootDir value=\"" + Dir
 				+ "/webroot\" /><Port value=\"" + HttpPort + "\" />" + settings + "</ServerSettings>");
 			Start();

@@ -21,11 +21,16 @@ namespace ElroZa.Tests
 		[Fact]
 		public void ServiceStartsAnswersAndStops()
 		{
-			using (EngineHost e = new EngineHost())
+			using (EngineHost e = new EngineHost(adminPassword: "chosen"))
 			{
 				Assert.StartsWith("HTTP/1.1 200 OK", e.Browser().Request("GET", "/"));
 				Assert.True(e.Controller.EngineRunning);
-				Assert.True(e.Members.UserExists("Admin"));
+				bool right, wrong;
+				int ticket, level;
+				Assert.True(e.Members.GetUser("Admin", "chosen", out right, out ticket, out level));
+				Assert.True(right);
+				e.Members.GetUser("Admin", "admin", out wrong, out ticket, out level);
+				Assert.False(wrong);
 				e.Stop();
 				Assert.False(EngineHost.Connects(e.HttpPort));
 				Assert.False(EngineHost.Connects(e.RemotingPort));

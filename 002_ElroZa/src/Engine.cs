@@ -2930,10 +2930,10 @@ namespace ElroZa
 						{
 							MemberService.InitUserDb();
 							MemberService ms=new MemberService();
-							// add admin
+							// add admin, with the password that the AdminPassword setting of Engine.exe.config gives
 							try
 							{
-								ms.CreateUser("Admin","admin",int.MaxValue,100);
+								ms.CreateUser("Admin",System.Configuration.ConfigurationManager.AppSettings["AdminPassword"],int.MaxValue,100);
 							}
 							catch
 							{
