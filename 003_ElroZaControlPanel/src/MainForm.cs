@@ -1250,6 +1250,8 @@ namespace ElroZa.ControlPanel {
 				MessageBox.Show(this, "Unable to detect ElroZa Engine on this server. Please reinstall the product.", "Critical Error", MessageBoxButtons.OK, MessageBoxIcon.Hand) ;
 				ServiceInstalled = false ;
 				return ;
+			} finally {
+				tService.Close() ;
 			}
 
 			// Service is Available here.
@@ -1684,6 +1686,8 @@ namespace ElroZa.ControlPanel {
 				lMembers.Enabled = false ;
 				return ;
 			}
+			btnNewMember.Enabled = true ;
+			lMembers.Enabled = true ;
 			if(lMembers.SelectedItems.Count == 1) {
 				btnDelMember.Enabled = true ;
 				btnEditMember.Enabled = true ;
