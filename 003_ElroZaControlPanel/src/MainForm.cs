@@ -1550,8 +1550,8 @@ namespace ElroZa.ControlPanel {
 
 		private void tEngine_btnBrowse1_Click(object sender, System.EventArgs e) {
 			String sPath;
-			BrowseForFolderClass b須 = new BrowseForFolderClass();
-			sPath = b須.BrowseForFolder(""); 
+			BrowseForFolderClass browser = new BrowseForFolderClass();
+			sPath = browser.BrowseForFolder(""); 
 			//返回值帶最後一個反斜桿
 			if (sPath != null) {
 				inpRoot.Text = sPath;
@@ -2042,8 +2042,8 @@ namespace ElroZa.ControlPanel {
 		}
 		private void tLog_btnBrowse2_Click(object sender, System.EventArgs e) {
 			String sPath;
-			BrowseForFolderClass b須 = new BrowseForFolderClass();
-			sPath = b須.BrowseForFolder(""); 
+			BrowseForFolderClass browser = new BrowseForFolderClass();
+			sPath = browser.BrowseForFolder(""); 
 			//返回值帶最後一個反斜桿
 			if (sPath != null) {
 				inpLogPath.Text = sPath;
@@ -2129,7 +2129,7 @@ namespace ElroZa.ControlPanel {
 					// Toggling between two cached Icon instances by reference makes the indicator
 					// blink once per 1000 ms tick while the engine runs. This depends on the same
 					// objects being reassigned every time, never on copies.
-					if((object)myStatusBar.Panels[1].Icon == (object) IconRunning) {
+					if(myStatusBar.Panels[1].Icon == IconRunning) {
 						myStatusBar.Panels[1].Icon = IconNormal ;
 					} else {
 						myStatusBar.Panels[1].Icon = IconRunning ;
@@ -2255,9 +2255,7 @@ namespace ElroZa.ControlPanel {
 		}
 
         private bool WillGoOn() {
-            bool result = ( (DialogResult.Yes) == MessageBox.Show(this, "All chatroom users will be disconnected from the server.\r\nAre you sure to continue with this operation?", "ElroZa Engine", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) ) ;
-
-            return result ;
+            return DialogResult.Yes == MessageBox.Show(this, "All chatroom users will be disconnected from the server.\r\nAre you sure to continue with this operation?", "ElroZa Engine", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) ;
         }
 		#endregion
 	#endregion
