@@ -1294,7 +1294,7 @@ namespace ElroZa
 								if( chan!=0 )
 								{
 									// speach
-									sLog.Log((ServerLog.EntryType)128,sender.RemoteIP,myClients[cid].VeriCode,myClients[cid].Nickname+">"+req.RequestForm["tar"]+":"+req.RequestForm["body"]);
+									sLog.Log(ServerLog.EntryType.MsgEvent,sender.RemoteIP,myClients[cid].VeriCode,myClients[cid].Nickname+">"+req.RequestForm["tar"]+":"+req.RequestForm["body"]);
 								}
 								if( (!myClients[cid].Allowed && (chan!=2)))
 								{
@@ -3222,9 +3222,7 @@ namespace ElroZa
 		#region interface
 		public	static Version GetVersion()
 		{
-			Assembly ass=Assembly.GetEntryAssembly();
-			AssemblyName an=ass.GetName();
-			return an.Version;
+			return Assembly.GetEntryAssembly().GetName().Version;
 		}
 
 		public	static void SendNotice(int RoomId, bool SendAsAlert, string content)

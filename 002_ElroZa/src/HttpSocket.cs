@@ -67,7 +67,7 @@ namespace ElroZa
 					SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,RECEIVE_TIMEOUT);
 				TimeReceive(mSock.BeginReceive(inbuf,0,IN_BUFFER_SIZE,SocketFlags.None,new AsyncCallback(RecvCallback),this));
 			}
-			catch(Exception e1)
+			catch
 			{
 				Close();
 			}
@@ -121,7 +121,7 @@ namespace ElroZa
 				mSock.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.SendTimeout,SEND_TIMEOUT);
 				mSock.BeginSend(outbuf,0,outbuf.Length,SocketFlags.None,new AsyncCallback(SendCallBack),this);
 			}
-			catch(Exception e1)
+			catch
 			{
 				Close();
 			}
@@ -196,7 +196,7 @@ namespace ElroZa
 			{
 				bytesRead= x.mSock.EndReceive(ar);
 			}
-			catch(Exception e1)
+			catch
 			{
 				bytesRead=0;
 			}
@@ -329,7 +329,7 @@ namespace ElroZa
 						SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,RECEIVE_TIMEOUT);
 					TimeReceive(x.mSock.BeginReceive(inbuf,0,IN_BUFFER_SIZE,SocketFlags.None,new AsyncCallback(RecvCallback),this));
 				}
-				catch(Exception e1)
+				catch
 				{
 					Close();
 				}
@@ -593,7 +593,7 @@ namespace ElroZa
 			{
 				bytesSent= x.mSock.EndSend(ar);
 			}
-			catch(Exception e1)
+			catch
 			{
 				bytesSent=0;
 			}
