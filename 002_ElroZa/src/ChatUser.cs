@@ -22,7 +22,7 @@ namespace ElroZa
 		/// Stays -1 until a room is assigned; the constructor always overwrites it with the given
 		/// roomid.
 		/// </summary>
-		public int Roomid = -1;		// 对话室ID
+		public int Roomid = ChatRoom.c_InvalidRoom;		// 对话室ID
 		public long IP;				// IP 地址
 		public string ClientKey;	// 密钥
 		public string Nickname;	// 昵称

@@ -482,7 +482,7 @@ namespace ElroZa
 											{
 												// user specified
 												int target=FindClient(tar);
-												if( target==-1)
+												if( target==c_NoSlot)
 												{
 													result=RenderPack(PackType.Notice,"Failure. Selected user is not online.", "", "",0,0,0);
 													break;
@@ -516,7 +516,7 @@ namespace ElroZa
                                                 break;
                                             }
                                             string toseek = args["t"].ToLower().Trim();
-                                            int id = -1;
+                                            int id = c_NoSlot;
                                             for (int i = 0; i < Engine.MaxClients; i++)
                                             {
                                                 if (myClients[i] != null && myClients[i].Nickname.ToLower() == toseek)
@@ -525,7 +525,7 @@ namespace ElroZa
                                                     break;
                                                 }
                                             }
-                                            if (id != -1)
+                                            if (id != c_NoSlot)
                                             {
                                                 result = RenderPack(PackType.UserInfo, " has been found. ", myClients[id].Nickname, "", 0, 0, 0);
                                             }
@@ -600,7 +600,7 @@ namespace ElroZa
 
 												string target=req.RequestForm["tar"];
 												int tid=FindClient(target);
-												if( tid == -1 )
+												if( tid == c_NoSlot )
 												{
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not online.", "", "",0,0,0);
 													break;
@@ -623,7 +623,7 @@ namespace ElroZa
 											{
 												string target=req.RequestForm["tar"];
 												int tid=FindClient(target);
-												if( tid == -1 )
+												if( tid == c_NoSlot )
 												{
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not online.", "", "",0,0,0);
 													break;
@@ -700,7 +700,7 @@ namespace ElroZa
 
 											{
 												int tarId=FindClient(req.RequestForm["tar"]);
-												if( tarId==-1)
+												if( tarId==c_NoSlot)
 												{
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not online.", "", "",0,0,0);
 													break;
@@ -746,7 +746,7 @@ namespace ElroZa
 											}
 											{
 												int tarId=FindClient(req.RequestForm["tar"]);
-												if( tarId==-1)
+												if( tarId==c_NoSlot)
 												{
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not online.", "", "",0,0,0);
 													break;
@@ -851,7 +851,7 @@ namespace ElroZa
 											{
 												string target=req.RequestForm["tar"];
 												int tarId=FindClient(target);
-												if( tarId==-1)
+												if( tarId==c_NoSlot)
 												{
 													result=RenderPack(PackType.Notice, "Operation failed. Selected user is not online.", "", "",0,0,0);
 													break;
@@ -1393,7 +1393,7 @@ namespace ElroZa
 											}
 										}
 										// check tar existence
-										int t=-1;
+										int t=c_NoSlot;
 										if( chan==5)
 											tar="";
 										if( tar!="")
@@ -1425,7 +1425,7 @@ namespace ElroZa
 											else if( chan==2)
 											{
 												// GM
-												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)!=ElroZa.Interfaces.TicketOptions.HandleW) && t!=-1 &&((myClients[t].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)!=ElroZa.Interfaces.TicketOptions.HandleW))
+												if( ( (myClients[cid].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)!=ElroZa.Interfaces.TicketOptions.HandleW) && t!=c_NoSlot &&((myClients[t].Ticket & ElroZa.Interfaces.TicketOptions.HandleW)!=ElroZa.Interfaces.TicketOptions.HandleW))
 												{
 													string result=RenderPack(PackType.Notice,"Sorry, you can't send a message via this channel to "+tar,"","",0,0,0);
 													SendtoSingle(cid,result);
@@ -1464,7 +1464,7 @@ namespace ElroZa
 										
 										if( tar!="" )
 										{
-											if( t==-1 || myClients[t]==null)
+											if( t==c_NoSlot || myClients[t]==null)
 											{
 												string result=RenderPack(PackType.Notice,"The user whom you are sending a message to is not online: "+tar,"","",0,0,0);
 												SendtoSingle(cid,result);
@@ -1578,7 +1578,7 @@ namespace ElroZa
 							if(IsCookieValid(cid2,key2))
 							{
 								res.WillKeepAlive=false;
-								res.ContentLength=9999999;
+								res.ContentLength=ServerDefault.MAXCPBYTES;
 								sender.ClientID=cid2;
 								sLog.Log(ServerLog.EntryType.UserJoins,sender.RemoteIP,myClients[cid2].VeriCode,myClients[cid2].Nickname);
 							}
@@ -1743,7 +1743,7 @@ namespace ElroZa
 						}
 						else
 							un=HttpUtility.HtmlEncode(un);
-						if( un.Length>11 )
+						if( un.Length>ServerDefault.MAXNICKLENGTH )
 						{
 							sender.Redirect(RedirectTargets.NicknameTooLong);
 							return;
@@ -1757,18 +1757,18 @@ namespace ElroZa
 							return;
 						}
 						ab=HttpUtility.HtmlEncode( req.RequestForm["AboutMe"]);
-						if( ab==null || ab.Length>40)
+						if( ab==null || ab.Length>ServerDefault.MAXINTROLENGTH)
 						{
 							ab="";
 						}
-						int roomid=-1;
+						int roomid=ChatRoom.c_InvalidRoom;
 						try
 						{
 							roomid=Convert.ToInt32(req.RequestForm["roomid"]);
 						}
 						catch
 						{
-							roomid=-1;
+							roomid=ChatRoom.c_InvalidRoom;
 						}
 
 
@@ -1864,13 +1864,13 @@ namespace ElroZa
 								}
 
 								string low=un.ToLower();
-								int newClientSlot=-1;
+								int newClientSlot=c_NoSlot;
 								for(int i=0;i<MaxClients;i++)
 								{
 									if(myClients[i]==null)
 									{
 										// free slots
-										if(newClientSlot==-1)
+										if(newClientSlot==c_NoSlot)
 											newClientSlot=i;
 									}
 									else
@@ -1889,7 +1889,7 @@ namespace ElroZa
 										}
 									}
 								}
-								if(newClientSlot==-1)
+								if(newClientSlot==c_NoSlot)
 								{
 									// no free slots
 									sender.Redirect(RedirectTargets.SlotNotEnough);
@@ -1933,7 +1933,7 @@ namespace ElroZa
 			byte[] buf=System.Text.Encoding.Default.GetBytes(sb.ToString());
             cis = null;
 			sb=null;
-            if(res.ContentLength!=9999999)
+            if(res.ContentLength!=ServerDefault.MAXCPBYTES)
                 res.ContentLength = buf.Length;   
 
 			sender.Write(buf);
@@ -1944,7 +1944,7 @@ namespace ElroZa
 			if( IsEngineRunning )
 			{
 				//Server is running, process
-				if( sender.ClientID != -1 )
+				if( sender.ClientID != c_NoSlot )
 				{
 					// user logon
 					// reserve the socket
@@ -2009,7 +2009,7 @@ namespace ElroZa
             {
                 gob[clientid].Append( buf);
             }
-            if( tid!=-1 && tid!=clientid && myClients[tid]!=null)
+            if( tid!=c_NoSlot && tid!=clientid && myClients[tid]!=null)
             {
                 gob[tid].Append(buf);
             }
@@ -2065,7 +2065,7 @@ namespace ElroZa
             {
                 gob[clientid].Append( buf );
             }
-            if( tid!=-1 && tid!=clientid && myClients[tid]!=null && myClients[tid].Allowed )
+            if( tid!=c_NoSlot && tid!=clientid && myClients[tid]!=null && myClients[tid].Allowed )
             {
                 gob[tid].Append( buf );
             }
@@ -2085,7 +2085,7 @@ namespace ElroZa
             {
                 gob[clientid].Append(buf);
             }
-			if( tid!=-1 && tid!=clientid && myClients[tid]!=null && myClients[tid].Allowed)		
+			if( tid!=c_NoSlot && tid!=clientid && myClients[tid]!=null && myClients[tid].Allowed)		
 			{
 				if( myClients[tid].Roomid == myClients[clientid].Roomid || IsChannelAllowed(myClients[tid].Roomid,0,myClients[clientid].Nickname) )
 				gob[tid].Append( buf );
@@ -2137,7 +2137,7 @@ namespace ElroZa
 				{
 					// expand arary
 					newslot=myRooms.Length;
-					ChatRoom[] newarr=new ChatRoom[newslot+10];
+					ChatRoom[] newarr=new ChatRoom[newslot+ServerDefault.ROOMSTEP];
 					myRooms.CopyTo(newarr,0);
 					myRooms=newarr;
 				}
@@ -2422,7 +2422,7 @@ namespace ElroZa
 								{
 									id=-1;
 								}
-								CreateRoom(-1,name,id, false);
+								CreateRoom(ChatRoom.c_InvalidRoom,name,id, false);
 								i++;
 							}
 						}
@@ -2978,10 +2978,10 @@ namespace ElroZa
 					}
 					if( !revamp)
 					{
-						CreateRoom(-1,"Food & Cuisine",-1, false);
-						CreateRoom(-1,"Art & Design",-1, false);
-						CreateRoom(-1,"Music & Bar",-1, false);
-						CreateRoom(-1,"Computer",-1, false);
+						CreateRoom(ChatRoom.c_InvalidRoom,"Food & Cuisine",-1, false);
+						CreateRoom(ChatRoom.c_InvalidRoom,"Art & Design",-1, false);
+						CreateRoom(ChatRoom.c_InvalidRoom,"Music & Bar",-1, false);
+						CreateRoom(ChatRoom.c_InvalidRoom,"Computer",-1, false);
 					}
 					myClients=new ChatUser[MaxClients];									
 					gob=new SyncBuf[MaxClients];
@@ -3207,7 +3207,7 @@ namespace ElroZa
 
 		private static int FindClient(string nickname)
 		{
-			int ret=-1;
+			int ret=c_NoSlot;
 			for(int i=0;i<MaxClients;i++)
 			{
 				if(myClients[i]!=null && myClients[i].Nickname==nickname)

@@ -29,7 +29,7 @@ namespace ElroZa
 						{
 							// Turning the cache off drops every entry, so re-enabling starts
 							// empty.
-							files=new CachedFile[128];
+							files=new CachedFile[ServerDefault.MAXCACHESIZE];
 						}
 					}
 				}
@@ -66,7 +66,7 @@ namespace ElroZa
 						// the same root is set again.
 						if(newdir != rootdir || files == null)
 						{
-							files=new CachedFile[128];
+							files=new CachedFile[ServerDefault.MAXCACHESIZE];
 						}
 						init=true;
 					}
@@ -107,7 +107,7 @@ namespace ElroZa
 				lock(this)
 				{
 					int i;
-					for(i=0;i<128;i++)
+					for(i=0;i<ServerDefault.MAXCACHESIZE;i++)
 					{
 						if(files[i] !=null)
 						{
@@ -132,7 +132,7 @@ namespace ElroZa
 
 							if(fileoffset == -1)
 							{
-								for(i=0;i<128;i++)
+								for(i=0;i<ServerDefault.MAXCACHESIZE;i++)
 								{
 									if(files[i] == null)
 									{
@@ -147,7 +147,7 @@ namespace ElroZa
 							if(fileoffset == -1)
 							{
 								DateTime oldest=DateTime.Now;
-								for(i=0;i<128;i++)
+								for(i=0;i<ServerDefault.MAXCACHESIZE;i++)
 								{
 									if(files[i].LastAccess < oldest)
 									{

@@ -69,7 +69,7 @@ namespace ElroZa
 				sb.Append("&");
 				sb.Append(IDProcessor.ComputeID(ids));
 				sb.Append("; expires=");
-				sb.Append(now.AddDays(30.0).ToString("ddd, dd-MMM-yyyy HH:mm:ss G\\MT", DateTimeFormatInfo.InvariantInfo));
+				sb.Append(now.AddDays(ServerDefault.VERICODEEXPIRES).ToString("ddd, dd-MMM-yyyy HH:mm:ss G\\MT", DateTimeFormatInfo.InvariantInfo));
 				sb.Append("; path=/\r\n");
 			}
 

@@ -31,7 +31,7 @@ namespace ElroZa
 		private StringBuilder rawdata=new StringBuilder(512);
 		private int bytesExpected=0;
 		private long mRemoteIP=0;
-		private int mClientID=-1;
+		private int mClientID=Engine.c_NoSlot;
 		private bool willcontinue=false;
 
 		public HttpSocket(Socket s)
@@ -371,7 +371,7 @@ namespace ElroZa
 		/// </summary>
 		public void ParseSession(out  int clientid,out string clientkey)
 		{
-			clientid=-1;
+			clientid=Engine.c_NoSlot;
 			clientkey=null;
 
 			if(request==null)
@@ -396,7 +396,7 @@ namespace ElroZa
 							}
 							catch
 							{
-								clientid=-1;
+								clientid=Engine.c_NoSlot;
 								clientkey=null;
 							}
 						}
@@ -409,7 +409,7 @@ namespace ElroZa
 		// 0...invalid;
 		public int ParseVeriCode()
 		{
-			int retv=-1;
+			int retv=HttpRequest.UNAVAILABLE;
 			if(request==null)
 				throw new Exception("Remote request is null");
 
@@ -432,12 +432,12 @@ namespace ElroZa
 							}
 							catch
 							{
-								retv=0;
+								retv=HttpRequest.INVALIDVERICODE;
 							}
 
-							if(retv!=0 && IDProcessor.ComputeID(id_str)!=val3[1].Trim())
+							if(retv!=HttpRequest.INVALIDVERICODE && IDProcessor.ComputeID(id_str)!=val3[1].Trim())
 							{
-								retv=0;
+								retv=HttpRequest.INVALIDVERICODE;
 							}
 						}
 					}

@@ -7,9 +7,9 @@ namespace ElroZa
 	/// </summary>
 	public class InternalVerifier : IVerifier
 	{
-		private const int GuestTicket = 53;
-		private const int OpenRoomTicket = 2;
-		private const int PriorityTicket = 1024;
+		private const TicketOptions GuestTicket = TicketOptions.Logon | TicketOptions.ChanW | TicketOptions.ChanV | TicketOptions.ChanP;
+		private const TicketOptions OpenRoomTicket = TicketOptions.NoPending;
+		private const TicketOptions PriorityTicket = TicketOptions.DoorKeeper;
 		private const int MaxMemberCount = 150;
 		private const int MaxGuestCount = 100;
 
@@ -40,7 +40,7 @@ namespace ElroZa
 						if(level > 2)
 							info.CustVal = 3;
 
-						if(usrcnt >= MaxMemberCount && (ticket & PriorityTicket) != PriorityTicket)
+						if(usrcnt >= MaxMemberCount && (info.Ticket & PriorityTicket) != PriorityTicket)
 						{
 							info.Ticket = 0;
 							info.WillRedirect = false;
@@ -56,10 +56,10 @@ namespace ElroZa
 				}
 				else if(usrcnt < MaxGuestCount)
 				{
-					info.Ticket = (TicketOptions)GuestTicket;
+					info.Ticket = GuestTicket;
 
 					if(!isclosed)
-						info.Ticket |= (TicketOptions)OpenRoomTicket;
+						info.Ticket |= OpenRoomTicket;
 				}
 				else
 				{
