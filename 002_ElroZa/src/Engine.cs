@@ -298,7 +298,7 @@ namespace ElroZa
 
 			SetEngineStatus(EngineStatus.Running);
 	
-			Timer tmOline=new Timer(new TimerCallback(OnlineCheck),null,5000,ONLINE_CHECK_CYCLE);
+			Timer tmOnline=new Timer(new TimerCallback(OnlineCheck),null,5000,ONLINE_CHECK_CYCLE);
 			
 				
 			Thread thGob=new Thread(new ThreadStart(gobWorker));
@@ -342,8 +342,8 @@ namespace ElroZa
 				log.Close();
 				log=null;
 			} 
-			tmOline.Dispose();
-			tmOline=null;
+			tmOnline.Dispose();
+			tmOnline=null;
 			sLog.Log(ServerLog.EntryType.EngineEvent,0,0,"Stopping Listening Thread");
 			SetEngineStatus(EngineStatus.Stopped);
 		}

@@ -12,7 +12,7 @@ namespace ElroZa
 	{
 		// status codes & shortmesg
 		public const string Code200 = "200 OK";
-		public const string Code203 = "204 No Content";
+		public const string Code204 = "204 No Content";
 		public const string Code302 = "302 Moved Temporarily";
 		public const string Code304 = "304 Not Modified";
 		public const string Code404 = "404 Not Found";

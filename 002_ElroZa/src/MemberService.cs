@@ -39,24 +39,24 @@ namespace ElroZa
 						ADOX.Catalog dbcat = new ADOX.CatalogClass();
 						dbcat.Create(cnnstri); 
 						//Create tables 
-						ADOX.Table tblStu = new ADOX.Table(); 
-						tblStu.Name = TABLENAME; 
-						tblStu.Columns.Append(FN_NICK, ADOX.DataTypeEnum.adVarWChar, 11); 
+						ADOX.Table tblMembers = new ADOX.Table(); 
+						tblMembers.Name = TABLENAME; 
+						tblMembers.Columns.Append(FN_NICK, ADOX.DataTypeEnum.adVarWChar, 11); 
 						if(MD5Hashed)
-							tblStu.Columns.Append(FN_PASS, ADOX.DataTypeEnum.adVarBinary, 16);
+							tblMembers.Columns.Append(FN_PASS, ADOX.DataTypeEnum.adVarBinary, 16);
 						else
-							tblStu.Columns.Append(FN_PASS, ADOX.DataTypeEnum.adVarWChar, 12);
-						tblStu.Columns.Append(FN_LEVEL, ADOX.DataTypeEnum.adSmallInt, 2);
-						tblStu.Columns.Append(FN_TICKET, ADOX.DataTypeEnum.adInteger, 4);
-						dbcat.Tables.Append(tblStu); 
+							tblMembers.Columns.Append(FN_PASS, ADOX.DataTypeEnum.adVarWChar, 12);
+						tblMembers.Columns.Append(FN_LEVEL, ADOX.DataTypeEnum.adSmallInt, 2);
+						tblMembers.Columns.Append(FN_TICKET, ADOX.DataTypeEnum.adInteger, 4);
+						dbcat.Tables.Append(tblMembers); 
 						ADOX.Index index = new ADOX.Index(); 
 						index.Name = "UniqueID"; index.Unique = true;
 						index.PrimaryKey = true;
 						index.Columns.Append(FN_NICK,ADOX.DataTypeEnum.adVarWChar,11); 
-						tblStu.Indexes.Append(index,null); 
+						tblMembers.Indexes.Append(index,null); 
 
 						dbcat = null;
-						tblStu = null;
+						tblMembers = null;
 						GC.Collect();
 
 						System.Threading.Thread.Sleep(100);
