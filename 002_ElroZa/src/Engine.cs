@@ -337,7 +337,7 @@ namespace ElroZa
 			{
 				if(listener!=null)
 					listener.Close();
-				EventLog log=new EventLog("",".","ElroZaEngine");
+				EventLog log=new EventLog("",".",ServerDefault.EVENTLOGSOURCE);
 				log.WriteEntry(e.Message,EventLogEntryType.Error,1);
 				log.Close();
 				log=null;
@@ -2191,9 +2191,9 @@ namespace ElroZa
 
 		private static void InitEventLog()
 		{
-			if(!EventLog.SourceExists("ElroZaEngine"))
+			if(!EventLog.SourceExists(ServerDefault.EVENTLOGSOURCE))
 			{
-				EventLog.CreateEventSource("ElroZaEngine","");
+				EventLog.CreateEventSource(ServerDefault.EVENTLOGSOURCE,"");
 			}
 		}
 
@@ -2204,7 +2204,7 @@ namespace ElroZa
 			{
 				bool good=true;			
 				RemotingInited=true;
-				EventLog log=new EventLog("",".","ElroZaEngine");
+				EventLog log=new EventLog("",".",ServerDefault.EVENTLOGSOURCE);
 				string root=AppDomain.CurrentDomain.BaseDirectory;
 				for(int i=6;i>0;i--)//6 attempts
 				{
@@ -2288,19 +2288,19 @@ namespace ElroZa
 			{
 				lock(SyncRoot)
 				{
-					fcm.SetRootDir(@"c:\flexwebroot");
+					fcm.SetRootDir(ServerDefault.WEBROOT);
 
 					//startup configuration
 
 					// log event
-					EventLog log=new EventLog("",".","ElroZaEngine");
+					EventLog log=new EventLog("",".",ServerDefault.EVENTLOGSOURCE);
 
 					ConfigRead=true;//no matter succeeded or not, read only once, or DoS
 					int i=0;
 					string root=System.AppDomain.CurrentDomain.BaseDirectory;
 
 					// read from EngineRuntime.config
-					FileInfo fi=new FileInfo(Path.Combine(root,"EngineRuntime.config"));
+					FileInfo fi=new FileInfo(Path.Combine(root,ServerDefault.RUNTIMECONFIG));
 					XmlDocument xd=new XmlDocument();
 					xd.XmlResolver=null;
 						
@@ -2773,7 +2773,7 @@ namespace ElroZa
 			try
 			{
 				string root=System.AppDomain.CurrentDomain.BaseDirectory;
-				FileInfo fi=new FileInfo(Path.Combine(root,"EngineRuntime.config"));
+				FileInfo fi=new FileInfo(Path.Combine(root,ServerDefault.RUNTIMECONFIG));
 				tr=fi.CreateText();
 				con.Save(tr);
 			}
@@ -2781,7 +2781,7 @@ namespace ElroZa
 			{
 				try
 				{
-					EventLog log=new EventLog("",".","ElroZaEngine");
+					EventLog log=new EventLog("",".",ServerDefault.EVENTLOGSOURCE);
 					log.WriteEntry( "Unable to save configuration file: EngineRuntime.config"+e.Message,EventLogEntryType.Error,2);
 					log.Close();
 					log=null;

@@ -18,8 +18,8 @@ namespace ElroZa
 		{
 			// 该调用是 Windows.Forms 组件设计器所必需的。
 			InitializeComponent();
-			if(!EventLog.SourceExists("ElroZaEngine"))
-				EventLog.CreateEventSource("ElroZaEngine", null);
+			if(!EventLog.SourceExists(ServerDefault.EVENTLOGSOURCE))
+				EventLog.CreateEventSource(ServerDefault.EVENTLOGSOURCE, null);
 		}
 
 		public static void Main()

@@ -27,7 +27,7 @@ namespace ElroZa
 		{
 			if(DBConnStr == null || DBConnStr == "")
 			{
-				string fn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Members.mdb" );
+				string fn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ServerDefault.USERDB );
 				DBConnStr = "Provider=Microsoft.Jet.OLEDB.4.0;Password=\"\";User ID=;Data Source=" + fn + ";Mode=Share Deny None;Extended Properties=\"\";Jet OLEDB:System database=\"\";Jet OLEDB:Registry Path=\"\";Jet OLEDB:Database Password=\"\";Jet OLEDB:Engine Type=5;Jet OLEDB:Database Locking Mode=1;Jet OLEDB:Global Partial Bulk Ops=2;Jet OLEDB:Global Bulk Transactions=1;Jet OLEDB:New Database Password=\"\";Jet OLEDB:Create System Database=False;Jet OLEDB:Encrypt Database=False;Jet OLEDB:Don't Copy Locale on Compact=False;Jet OLEDB:Compact Without Replica Repair=False;Jet OLEDB:SFP=False";
 
 				if(!File.Exists(fn))
@@ -63,7 +63,7 @@ namespace ElroZa
 					}
 					catch(Exception e)
 					{
-						System.Diagnostics.EventLog log = new System.Diagnostics.EventLog("", ".", "ElroZaEngine");
+						System.Diagnostics.EventLog log = new System.Diagnostics.EventLog("", ".", ServerDefault.EVENTLOGSOURCE);
 						log.WriteEntry("Error creating member database:" + e.Message, System.Diagnostics.EventLogEntryType.Error, 1);
 						log.Close();
 						log = null;
