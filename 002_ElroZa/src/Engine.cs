@@ -1483,7 +1483,7 @@ namespace ElroZa
 					}
 				}
 				req=null;
-				res.ResponseCode="204 No Content";
+				res.ResponseCode=HttpResponse.Code204;
 				sender.Write(null);
 				return;
 			}
@@ -1494,7 +1494,7 @@ namespace ElroZa
 			{
                 wf = null;
 				sLog.Log(ServerLog.EntryType.HttpErr, sender.RemoteIP, 0, req.Method + " " + req.RequestPath + " 404 Not Found");
-				res.ResponseCode="404 Not Found";
+				res.ResponseCode=HttpResponse.Code404;
 				sender.Write(null);
 				return;
 			}
@@ -1502,7 +1502,7 @@ namespace ElroZa
 			if( wf.Is304 )
 			{
 				wf=null;
-				res.ResponseCode="304 Not Modified";
+				res.ResponseCode=HttpResponse.Code304;
 				sender.Write(null);
 				return;
 			}

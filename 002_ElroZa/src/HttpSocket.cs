@@ -138,14 +138,14 @@ namespace ElroZa
 			// matching the target goes with 200.
 			if(Engine.RedirectUrls[(int)t]!=null && Engine.RedirectUrls[(int)t]!="")
 			{
-				response.ResponseCode="302 Moved Temporarily";
+				response.ResponseCode=HttpResponse.Code302;
 				response.Location=Engine.RedirectUrls[(int)t];
 
 				Write(null);
 			}
 			else
 			{
-				response.ResponseCode="200 OK";
+				response.ResponseCode=HttpResponse.Code200;
 				response.ContentLength=DefaultErrPrompts[(int)t].Length;
 				Write(DefaultErrPrompts[(int)t]);
 			}
@@ -160,14 +160,14 @@ namespace ElroZa
 
 			if(t!=null)
 			{
-				response.ResponseCode="302 Moved Temporarily";
+				response.ResponseCode=HttpResponse.Code302;
 				response.Location=t;
 
 				Write(null);
 			}
 			else
 			{
-				response.ResponseCode="500 Internal Error";
+				response.ResponseCode=HttpResponse.Code500;
 				Write(null);
 			}
 		}
