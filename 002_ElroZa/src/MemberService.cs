@@ -191,12 +191,6 @@ namespace ElroZa
 
 				dr.Close();
 				dr = null;
-				myConn.Close();
-			}
-			catch
-			{
-				// the failure reaches the verifier, which reports it instead of admitting a guest
-				throw;
 			}
 			finally
 			{
@@ -249,7 +243,6 @@ namespace ElroZa
 
 				dr.Close();
 				dr = null;
-				myConn.Close();
 			}
 			finally
 			{
